@@ -162,15 +162,19 @@ namespace MSMQHandler
                 {
                     int dataLength = data.Length;
 
-                    // In client mode the data goes only through shared memory and the Boolean
-                    // result of SendData is not checked.
-                    m_ShareMemoryIPC.SendData(data);
+                    // In client mode the data goes only through shared memory; an invalid channel
+                    // or a refused write is thrown, as any other failure.
+                    if (!bValid)
+                        throw new Exception(strErrorMessage);
+                    if (!m_ShareMemoryIPC.SendData(data))
+                        throw new Exception("Shared memory write failed!");
                 }
                 else
                 {
                       // Each write opens, uses and disposes a fresh queue, so no connection is
-                      // held between calls.
-                      MessageQueue MQQueue = new MessageQueue(strQueuePath);
+                      // held between calls, even when Send throws.
+                      using (MessageQueue MQQueue = new MessageQueue(strQueuePath))
+                      {
 
                       IMessageFormatter iMsgformat;
 
@@ -183,6 +187,7 @@ namespace MSMQHandler
 				   MQQueue.Send( data);
                     MQQueue.Close();
                     MQQueue.Dispose();
+                      }
                 }
 				return;
 			}

@@ -42,6 +42,7 @@ namespace MSMQHandler.Tests
             QueueWriter writer = new QueueWriter("localhost:9092/" + topic + "/0", QueueWriter.MessageFormat.BinaryFormat, "", 0, (int)NodeType.CLIENT);
             writer.WriteQueue(Encoding.ASCII.GetBytes("first"));
             writer.WriteQueue(Encoding.ASCII.GetBytes("second!"));
+            Assert.Throws<Exception>(() => writer.WriteQueue(new byte[1001]));
 
             IPC32 reader = new IPC32();
             byte[] name = Encoding.ASCII.GetBytes("{\"brokers\":\"localhost:9092\",\"topic\":\"" + topic + "\",\"start_offset\":\"0\"}");
