@@ -160,8 +160,6 @@ namespace MSMQHandler
 			{				
                 if (m_nType == (int)NodeType.CLIENT)
                 {
-                    int dataLength = data.Length;
-
                     // In client mode the data goes only through shared memory; an invalid channel
                     // or a refused write is thrown, as any other failure.
                     if (!bValid)
@@ -176,13 +174,9 @@ namespace MSMQHandler
                       using (MessageQueue MQQueue = new MessageQueue(strQueuePath))
                       {
 
-                      IMessageFormatter iMsgformat;
-
                     // Sending uses MsgFormatter regardless of the format chosen in the
                     // constructor.
-                    iMsgformat = new MsgFormatter();
-
-				   MQQueue.Formatter = iMsgformat;
+				   MQQueue.Formatter = new MsgFormatter();
 				
 				   MQQueue.Send( data);
                     MQQueue.Close();
