@@ -46,7 +46,7 @@ namespace MSMQHandler
         private System.Messaging.IMessageFormatter iMsgformat;
 
         private string[] ProducerTopic;
-           // topic, brokers,start_offset
+           // brokers, topic, start_offset
         private KafkaProducerTopic m_kafkaProducerTopic;
         private int m_nType = 2;
         private String strMSMQName = String.Empty;
@@ -91,9 +91,9 @@ namespace MSMQHandler
                     // so the same path always yields the same channel name.
                     KafkaProducerString = JsonConvert.SerializeObject(m_kafkaProducerTopic);
                     byte[] bKafkaProducerString = Encoding.ASCII.GetBytes(KafkaProducerString);
-                    bool waitWrite = false;
+                    bool bReadOnly = false;
 
-                    m_hIPC = m_ShareMemoryIPC.Initialize(bKafkaProducerString, m_nType, 1, waitWrite);
+                    m_hIPC = m_ShareMemoryIPC.Initialize(bKafkaProducerString, m_nType, 1, bReadOnly);
 
                     // A zero handle from Initialize marks the writer invalid instead of throwing,
                     // so construction still succeeds in client mode.
