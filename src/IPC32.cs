@@ -21,7 +21,7 @@ namespace MSMQHandler
         private MemoryMappedFile m_map;
         private MemoryMappedViewAccessor m_view;
         private bool m_bReadOnly;
-        private int m_nAppSpecificId;
+        private uint m_nAppSpecificId;
         private int m_nRead;
 
         private long SlotOffset(int nMessage)
@@ -44,7 +44,7 @@ namespace MSMQHandler
                 m_map = MemoryMappedFile.CreateFromFile(path, FileMode.Open, null, capacity, access);
                 m_view = m_map.CreateViewAccessor(0, capacity, access);
                 m_bReadOnly = bReadOnly;
-                m_nAppSpecificId = (int)nAppSpecificId;
+                m_nAppSpecificId = nAppSpecificId;
                 m_nRead = 0;
                 handleSharedMemory = m_view.SafeMemoryMappedViewHandle.DangerousGetHandle();
             }
@@ -85,7 +85,7 @@ namespace MSMQHandler
                 m_nRead = nWritten - SLOTS;
             long offset = SlotOffset(m_nRead++);
             int nLength = m_view.ReadInt32(offset);
-            dwLabel = (uint)m_view.ReadInt32(offset + 4);
+            dwLabel = m_view.ReadUInt32(offset + 4);
             m_view.ReadArray(offset + 8, recv_buffer, 0, nLength);
             Array.Copy(recv_buffer, pBuff, nLength);
             nSize = (uint)nLength;

@@ -65,10 +65,10 @@ namespace MSMQHandler.Tests
         {
             byte[] name = Encoding.ASCII.GetBytes("test" + Guid.NewGuid().ToString("N"));
             IPC32 reader = new IPC32();
-            reader.Initialize(name, 0, 0, true);
+            reader.Initialize(name, (int)NodeType.SERVER, 0, true);
             Assert.False(reader.SendData(new byte[1]));
             IPC32 writer = new IPC32();
-            writer.Initialize(name, 1, 1, false);
+            writer.Initialize(name, (int)NodeType.CLIENT, 1, false);
             Assert.False(writer.SendData(new byte[1001]));
             Assert.True(writer.SendData(new byte[1000]));
             reader.Close();
